@@ -298,7 +298,7 @@ namespace SOLTATOR.Models
                             copy.AddPage(page);
                         }
                     }
-                    PRAcroForm form = reader.AcroForm;
+                    PrAcroForm form = reader.AcroForm;
                     if ((form != null) && (copy != null))
                     {
                         copy.CopyAcroForm(reader);

@@ -168,7 +168,7 @@ namespace SOLTATOR.Models
                     endPage = Convert.ToInt32(this.TotalPages) / numberOFPart * counter;
                     endPage = (counter == numberOFPart) ? Convert.ToInt32(this.TotalPages) : endPage;
                     
-                    indexedName = string.Format("{0}\\{1} {2}.pdf", outputFolder, this.Name, counter);
+                    indexedName = Path.Combine(outputFolder, string.Format("{0} {1}.pdf", this.Name, counter));
 
                     copy = new PdfSmartCopy(document, new FileStream(indexedName, FileMode.Create));
 
@@ -242,7 +242,7 @@ namespace SOLTATOR.Models
 
                 int[] ignoredPages = GetIgnoredPageList(startPositions, endPositions, this.TotalPages);
 
-                output = string.Format("{0}\\{1}-Ignored Pages.pdf", output, this.Name);
+                output = Path.Combine(output, string.Format("{0}-Ignored Pages.pdf", this.Name));
                 copy = new PdfSmartCopy(document, new FileStream(output, FileMode.Create));
                 document.Open();
 
@@ -269,8 +269,8 @@ namespace SOLTATOR.Models
 
         /// <summary>
         /// Writes one file per comma part, named "Name 3-5.pdf" for a range and "Name 7.pdf" for a
-        /// single page. An empty or "0" expression returns at once without raising any event. No
-        /// completion event is raised on any path.
+        /// single page. An empty or "0" expression returns at once without raising any event; every
+        /// other path ends by raising completion, even after a failure.
         /// </summary>
         public void SplitByExpression(string outputFolder, string expression)
         {
@@ -311,9 +311,9 @@ namespace SOLTATOR.Models
                     endPage =  Convert.ToUInt32(endPositions[i]);
 
                     if (endPage != containerPageCount)
-                        indexedName = string.Format("{0}\\{1} {2}-{3}.pdf", outputFolder, this.Name, containerPageCount, endPage);
+                        indexedName = Path.Combine(outputFolder, string.Format("{0} {1}-{2}.pdf", this.Name, containerPageCount, endPage));
                     else
-                        indexedName = string.Format("{0}\\{1} {2}.pdf", outputFolder, this.Name, endPage);
+                        indexedName = Path.Combine(outputFolder, string.Format("{0} {1}.pdf", this.Name, endPage));
 
                     copy = new PdfSmartCopy(document, new FileStream(indexedName, FileMode.Create));
                     document.Open();
@@ -329,10 +329,10 @@ namespace SOLTATOR.Models
                     
                     // Each part adds a fixed one-second pause before progress is reported.
                     Thread.Sleep(1000);
-                    // Unlike the other splits, the progress argument here is the zero-based part
-                    // index.
+                    // As in the other splits, the progress argument is the 1-based number of the
+                    // part just written.
                     if (this._onOperationProgressChanged != null)
-                        this._onOperationProgressChanged(this, i);
+                        this._onOperationProgressChanged(this, i + 1);
                 }
             }
             catch (Exception ex)
@@ -350,6 +350,8 @@ namespace SOLTATOR.Models
                 if (reader != null)
                     reader.Close();
             }
+            if (this._onOperationCompleted != null)
+                this._onOperationCompleted(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -399,7 +401,10 @@ namespace SOLTATOR.Models
 
             try
             {
-                reader = new PdfReader(fullPath);
+                if (this.IsPasswordProtected)
+                    reader = new PdfReader(fullPath, new System.Text.UTF8Encoding().GetBytes(this.Password));
+                else
+                    reader = new PdfReader(fullPath);
 
                 uint startPage = 1;
                 uint endPage = splitRange;
@@ -415,7 +420,7 @@ namespace SOLTATOR.Models
                     endPage = startPage + splitRange - 1;
                     // Clamps the last chunk to the page count, read through the backing field.
                     endPage = endPage > totalPages ? totalPages : endPage;
-                    indexedName = string.Format("{0}\\{1} {2}-{3}.pdf", outputFolder, this.Name, startPage, endPage);
+                    indexedName = Path.Combine(outputFolder, string.Format("{0} {1}-{2}.pdf", this.Name, startPage, endPage));
 
                     copy = new PdfSmartCopy(document, new FileStream(indexedName, FileMode.Create));
                     document.Open();
