@@ -192,7 +192,7 @@ namespace SOLTATOR.Models
                         numberOfTry++;
                         if (e.IsCanceled)
                         {
-                            break;
+                            return;
                         }
                         else
                         {
@@ -203,7 +203,7 @@ namespace SOLTATOR.Models
                                 // A wrong password is swallowed here so that the loop asks again.
                                 reader = new PdfReader(filePath, password);
                             }
-                            catch
+                            catch (BadPasswordException)
                             {
                             }
                         }
