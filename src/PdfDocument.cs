@@ -250,7 +250,7 @@ namespace SOLTATOR.Models
                 {
                     copy.AddPage(copy.GetImportedPage(reader, item));
                 }
-                
+                copy.Close();
             }
             finally
             {

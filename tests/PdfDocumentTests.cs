@@ -111,6 +111,8 @@ namespace SOLTATOR.Models.Tests
 
             document.ExtractIgnoredPages(output, "0");
             Assert.Equal(new[] { "b-Ignored Pages.pdf: 1 2 3 4 5 6 7 8 9 10" }, Written());
+
+            Assert.Throws<IOException>(() => document.ExtractIgnoredPages(output, "1-10"));
         }
     }
 }
