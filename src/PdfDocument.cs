@@ -78,7 +78,7 @@ namespace SOLTATOR.Models
         /// </summary>
         private int[] GetTheSplitPositions(string expression, bool endPosition)
         {
-            List<int> poslar = new List<int>();
+            List<int> positions = new List<int>();
             string[] parts = expression.Split(new char[] { ',' });
 
             try
@@ -91,18 +91,18 @@ namespace SOLTATOR.Models
                         if (endPosition)
                         {
                             startIndex++;
-                            poslar.Add(Int32.Parse(part.Substring(startIndex, part.Length - startIndex)));
+                            positions.Add(Int32.Parse(part.Substring(startIndex, part.Length - startIndex)));
                         }
                         else
                         {
-                            poslar.Add(Int32.Parse(part.Substring(0, startIndex)));
+                            positions.Add(Int32.Parse(part.Substring(0, startIndex)));
                         } 
                     }
                     else
                     {
                         int page;
                         if (Int32.TryParse(part, out page))
-                            poslar.Add(page);
+                            positions.Add(page);
                     }
                     
                 }
@@ -118,17 +118,17 @@ namespace SOLTATOR.Models
                 }
             }
 
-            return poslar.ToArray<Int32>();
+            return positions.ToArray<Int32>();
         }
 
         /// <summary>
         /// Drops every whitespace character, so " 1 - 3 , 5" becomes "1-3,5".
         /// </summary>
-        private string GetSafeExpression(string p)
+        private string GetSafeExpression(string expression)
         {
             string safeExpression = "";
 
-            foreach (char s in p)
+            foreach (char s in expression)
             {
                 if (!Char.IsWhiteSpace(s))
                     safeExpression += s.ToString();
@@ -296,22 +296,22 @@ namespace SOLTATOR.Models
                     reader = new PdfReader(fullPath);
 
 
-                uint containerPageCount = 1;
+                uint startPage = 1;
                 uint endPage = 1;
 
                 for (int i = 0; i < startPositions.Length; i++)
                 {
-                    Rectangle pageSize = reader.GetPageSizeWithRotation(Convert.ToInt32(containerPageCount));
+                    Rectangle pageSize = reader.GetPageSizeWithRotation(Convert.ToInt32(startPage));
 
                     document = new Document(pageSize);
 
                     // A negative position makes Convert.ToUInt32 throw, which ends the whole split
                     // through the catch below.
-                    containerPageCount = Convert.ToUInt32(startPositions[i]);
+                    startPage = Convert.ToUInt32(startPositions[i]);
                     endPage =  Convert.ToUInt32(endPositions[i]);
 
-                    if (endPage != containerPageCount)
-                        indexedName = Path.Combine(outputFolder, string.Format("{0} {1}-{2}.pdf", this.Name, containerPageCount, endPage));
+                    if (endPage != startPage)
+                        indexedName = Path.Combine(outputFolder, string.Format("{0} {1}-{2}.pdf", this.Name, startPage, endPage));
                     else
                         indexedName = Path.Combine(outputFolder, string.Format("{0} {1}.pdf", this.Name, endPage));
 
@@ -319,7 +319,7 @@ namespace SOLTATOR.Models
                     document.Open();
 
                     // A reversed range such as "5-3" copies no pages.
-                    for (uint j = containerPageCount; j <= endPage; j++)
+                    for (uint j = startPage; j <= endPage; j++)
                     {
                         if (j <= (long)this.TotalPages)
                             copy.AddPage(copy.GetImportedPage(reader, Convert.ToInt32(j)));
