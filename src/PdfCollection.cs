@@ -52,7 +52,7 @@ namespace SOLTATOR.Models
             {
                 uint totalPages = 0;
                 for (int i = 0; i < documents.Count; i++)
-                    totalPages += Convert.ToUInt32(documents[i].TotalPages);
+                    totalPages += documents[i].TotalPages;
                 return totalPages;
             }
         }

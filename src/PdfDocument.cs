@@ -55,7 +55,7 @@ namespace SOLTATOR.Models
         public OnOperationCompleted GetLastOperationCompletedEvent()
         {
             if (_onOperationCompleted != null)
-                return (OnOperationCompleted)_onOperationCompleted.GetInvocationList().Last<Delegate>();
+                return (OnOperationCompleted)_onOperationCompleted.GetInvocationList().Last();
             return null;
         }
 
@@ -65,7 +65,7 @@ namespace SOLTATOR.Models
         public OnOperationProgressChanged GetLastOperationProgressChangedEvent()
         {
             if (_onOperationProgressChanged != null)
-                return (OnOperationProgressChanged)_onOperationProgressChanged.GetInvocationList().Last<Delegate>();
+                return (OnOperationProgressChanged)_onOperationProgressChanged.GetInvocationList().Last();
             return null;
         }
 
@@ -118,7 +118,7 @@ namespace SOLTATOR.Models
                 }
             }
 
-            return positions.ToArray<Int32>();
+            return positions.ToArray();
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace SOLTATOR.Models
             foreach (char s in expression)
             {
                 if (!Char.IsWhiteSpace(s))
-                    safeExpression += s.ToString();
+                    safeExpression += s;
             }
 
             return safeExpression;
@@ -160,7 +160,7 @@ namespace SOLTATOR.Models
 
                 for (int startPage = 1, endPage = 1,counter = 1; counter <= numberOFPart;counter++)
                 {
-                    Rectangle pageSize = reader.GetPageSizeWithRotation(Convert.ToInt32(startPage));
+                    Rectangle pageSize = reader.GetPageSizeWithRotation(startPage);
                     document = new Document(pageSize);
 
                     // Integer division happens before the multiply, so the last part absorbs the
@@ -177,7 +177,7 @@ namespace SOLTATOR.Models
                     {
                         // Pages past TotalPages are skipped. TotalPages is the caller-set value,
                         // not the reader's own count.
-                        if (j <= (long)this.TotalPages)
+                        if (j <= this.TotalPages)
                             copy.AddPage(copy.GetImportedPage(reader, j));
                     }
                     copy.Close();
@@ -237,7 +237,7 @@ namespace SOLTATOR.Models
                 int[] endPositions = GetTheSplitPositions(safeExpression, true);
               
 
-                Rectangle pageSize = reader.GetPageSizeWithRotation(Convert.ToInt32(1));
+                Rectangle pageSize = reader.GetPageSizeWithRotation(1);
                 document = new Document(pageSize);
 
                 int[] ignoredPages = GetIgnoredPageList(startPositions, endPositions, this.TotalPages);
@@ -321,7 +321,7 @@ namespace SOLTATOR.Models
                     // A reversed range such as "5-3" copies no pages.
                     for (uint j = startPage; j <= endPage; j++)
                     {
-                        if (j <= (long)this.TotalPages)
+                        if (j <= this.TotalPages)
                             copy.AddPage(copy.GetImportedPage(reader, Convert.ToInt32(j)));
                     }
                     copy.Close();
@@ -362,13 +362,13 @@ namespace SOLTATOR.Models
         {
             List<int> ignoredList = new List<int>();
 
-            for (uint i = 1; i <= (long)totalPages; i++)
+            for (uint i = 1; i <= totalPages; i++)
             {
                 if(!AlreadyExtracted(i,startPositions,endPositions))
                     ignoredList.Add(Convert.ToInt32(i));
             }
 
-            return ignoredList.ToArray<Int32>();
+            return ignoredList.ToArray();
         }
 
         /// <summary>
@@ -378,9 +378,9 @@ namespace SOLTATOR.Models
         private bool AlreadyExtracted(uint index, int[] startPositions, int[] endPositions)
         {
             
-            for (int i = 0; i < startPositions.Count<Int32>(); i++)
+            for (int i = 0; i < startPositions.Length; i++)
             {
-                if ((long)index >= startPositions[i]  && (long)index <= endPositions[i])
+                if (index >= startPositions[i]  && index <= endPositions[i])
                     return true;
             }
             return false;
@@ -427,7 +427,7 @@ namespace SOLTATOR.Models
 
                     for (uint j = startPage; j <= endPage; j++)
                     {
-                        if (j <= (long)this.TotalPages)
+                        if (j <= this.TotalPages)
                             copy.AddPage(copy.GetImportedPage(reader, Convert.ToInt32(j)));
                     }
                     copy.Close();
@@ -457,7 +457,7 @@ namespace SOLTATOR.Models
         public OnOperationException GetLastOperationExceptionEvent()
         {
             if (_onOperationException != null)
-                return (OnOperationException)_onOperationException.GetInvocationList().Last<Delegate>();
+                return (OnOperationException)_onOperationException.GetInvocationList().Last();
             return null;
         }
 
