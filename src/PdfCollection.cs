@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using SOLTATOR.Models;
 
 namespace SOLTATOR.Models
 {
@@ -99,11 +98,9 @@ namespace SOLTATOR.Models
         /// </summary>
         public OnOperationException GetLastOperationExceptionEvent()
         {
-            object target;
             if (_operationException != null)
             {
-                target = _operationException.GetInvocationList().Last();
-                return target as OnOperationException;
+                return _operationException.GetInvocationList().Last() as OnOperationException;
             }
             else
             {
@@ -113,11 +110,9 @@ namespace SOLTATOR.Models
 
         public OnPasswordNeeded GetLastPasswordNeededEvent()
         {
-            object target;
             if (_passwordNeeded != null)
             {
-                target = _passwordNeeded.GetInvocationList().Last();
-                return target as OnPasswordNeeded;
+                return _passwordNeeded.GetInvocationList().Last() as OnPasswordNeeded;
             }
             else
             {
@@ -127,11 +122,9 @@ namespace SOLTATOR.Models
 
         public OnOperationCompleted GetLastOperationCompletedEvent()
         {
-            object target;
             if (_operationCompleted != null)
             {
-                target = _operationCompleted.GetInvocationList().Last();
-                return target as OnOperationCompleted;
+                return _operationCompleted.GetInvocationList().Last() as OnOperationCompleted;
             }
             else
             {
@@ -141,11 +134,9 @@ namespace SOLTATOR.Models
 
         public OnOperationProgressChanged GetLastOperationProgressChangedEvent()
         {
-            object target;
             if (_operationProgressChanged != null)
             {
-                target = _operationProgressChanged.GetInvocationList().Last();
-                return target as OnOperationProgressChanged;
+                return _operationProgressChanged.GetInvocationList().Last() as OnOperationProgressChanged;
             }
             else
             {
@@ -174,7 +165,7 @@ namespace SOLTATOR.Models
             document.Name = Path.GetFileNameWithoutExtension(filePath);
             // The bookmark title defaults to the file name without its extension.
             document.BookmarkName = Path.GetFileNameWithoutExtension(filePath);
-            iTextSharp.text.pdf.PdfReader reader = null;
+            PdfReader reader = null;
             try
             {
                 // Asks subscribers for a password and retries until the file opens or a handler
@@ -252,7 +243,7 @@ namespace SOLTATOR.Models
             int n = 0;
             try
             {
-                iTextSharp.text.Document document = null;
+                Document document = null;
                 PdfCopy copy = null;
                 while (n < documents.Count)
                 {
@@ -274,7 +265,7 @@ namespace SOLTATOR.Models
                     // the size of that source's first page. An empty list creates no file.
                     if (n == 0)
                     {
-                        document = new iTextSharp.text.Document(reader.GetPageSizeWithRotation(1));
+                        document = new Document(reader.GetPageSizeWithRotation(1));
                         copy = new PdfCopy(document, new FileStream(outputFile, FileMode.Create));
                         document.Open();
                     }

@@ -154,7 +154,7 @@ namespace SOLTATOR.Models
             {
                 // The password is passed as UTF-8 bytes.
                 if (this.IsPasswordProtected)
-                    reader = new PdfReader(fullPath, new System.Text.UTF8Encoding().GetBytes(this.Password));
+                    reader = new PdfReader(fullPath, new UTF8Encoding().GetBytes(this.Password));
                 else
                     reader = new PdfReader(fullPath);
 
@@ -221,7 +221,7 @@ namespace SOLTATOR.Models
             try
             {
                 if (this.IsPasswordProtected)
-                    reader = new PdfReader(fullPath, new System.Text.UTF8Encoding().GetBytes(this.Password));
+                    reader = new PdfReader(fullPath, new UTF8Encoding().GetBytes(this.Password));
                 else
                     reader = new PdfReader(fullPath);
 
@@ -291,7 +291,7 @@ namespace SOLTATOR.Models
             try
             {
                 if (this.IsPasswordProtected)
-                    reader = new PdfReader(fullPath, new System.Text.UTF8Encoding().GetBytes(this.Password));
+                    reader = new PdfReader(fullPath, new UTF8Encoding().GetBytes(this.Password));
                 else
                     reader = new PdfReader(fullPath);
 
@@ -402,7 +402,7 @@ namespace SOLTATOR.Models
             try
             {
                 if (this.IsPasswordProtected)
-                    reader = new PdfReader(fullPath, new System.Text.UTF8Encoding().GetBytes(this.Password));
+                    reader = new PdfReader(fullPath, new UTF8Encoding().GetBytes(this.Password));
                 else
                     reader = new PdfReader(fullPath);
 
@@ -484,7 +484,7 @@ namespace SOLTATOR.Models
             {
                 try
                 {
-                    PdfReader Reader = new PdfReader(fullPath);
+                    new PdfReader(fullPath);
                     return false;
                 }
                 catch (BadPasswordException)
