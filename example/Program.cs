@@ -26,7 +26,7 @@ namespace SOLTATOR.Example
                 else
                     e.Document.Password = password;
             };
-            collection.OperationProgressChanged += (sender, percent) => Console.WriteLine(string.Format("Progress: {0}", percent));
+            collection.OperationProgressChanged += (sender, progress) => Console.WriteLine(string.Format("Progress: {0}", progress));
             collection.OperationException += (sender, e) => Console.WriteLine(string.Format("Error: {0}", e.Exception.Message));
             collection.OperationCompleted += (sender, e) => Console.WriteLine("Completed");
 

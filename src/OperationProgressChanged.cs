@@ -1,7 +1,7 @@
 namespace SOLTATOR.Models
 {
     /// <summary>
-    /// Reports progress as a plain integer percentage; no range is enforced here.
+    /// Reports progress as the number of items finished so far: documents merged or parts written.
     /// </summary>
-    public delegate void OnOperationProgressChanged(object sender, int percent);
+    public delegate void OnOperationProgressChanged(object sender, int progress);
 }
